@@ -731,9 +731,7 @@ public class DuskChildHD : MonoBehaviour {
 										}
 									}
 									 else {
-										 // Removing from parts while a forward for loop runs skips
-										 // the element that follows the removed one.
-										 parts.Remove(pc);
+										 parts.RemoveAt(p--);
 									 }
 								}
 							}
@@ -955,12 +953,12 @@ public class DuskChildHD : MonoBehaviour {
 						if(!oldstyle){
 							v.pset(p.x*2,			p.y*2,			Mathf.FloorToInt(p.a));
 							if(Random.value<0.5f)	v.pset(1+p.x*2,	p.y*2,			Mathf.FloorToInt(p.a));
-							if(Random.value<0.5f)	v.pset(1-p.x*2,	p.y*2,			Mathf.FloorToInt(p.a));
+							if(Random.value<0.5f)	v.pset(p.x*2-1,	p.y*2,			Mathf.FloorToInt(p.a));
 							if(Random.value<0.5f)	v.pset(p.x*2,	1+p.y*2,		Mathf.FloorToInt(p.a));
-							if(Random.value<0.5f)	v.pset(p.x*2,	1-p.y*2,		Mathf.FloorToInt(p.a));
-							if(Random.value<0.5f)	v.pset(1+p.x*2,	1-p.y*2,		Mathf.FloorToInt(p.a));
-							if(Random.value<0.5f)	v.pset(1-p.x*2,	1-p.y*2,		Mathf.FloorToInt(p.a));
-							if(Random.value<0.5f)	v.pset(1-p.x*2,	1+p.y*2,		Mathf.FloorToInt(p.a));
+							if(Random.value<0.5f)	v.pset(p.x*2,	p.y*2-1,		Mathf.FloorToInt(p.a));
+							if(Random.value<0.5f)	v.pset(1+p.x*2,	p.y*2-1,		Mathf.FloorToInt(p.a));
+							if(Random.value<0.5f)	v.pset(p.x*2-1,	p.y*2-1,		Mathf.FloorToInt(p.a));
+							if(Random.value<0.5f)	v.pset(p.x*2-1,	1+p.y*2,		Mathf.FloorToInt(p.a));
 							if(Random.value<0.5f)	v.pset(1+p.x*2,	1+p.y*2,		Mathf.FloorToInt(p.a));
 						} else {
 							v.pset(snap2(p.x*2),			snap2(p.y*2),			Mathf.FloorToInt(p.a));
@@ -1005,8 +1003,7 @@ public class DuskChildHD : MonoBehaviour {
 						addpart(1, p.x, p.y, -1, 0, 2-cpu);	// sparkles
 					}
 				}
-				// Removal inside the index loop skips the next particle for that frame.
-				if(p.life<0)	parts.Remove(p);
+				if(p.life<0)	parts.RemoveAt(i--);
 			}
 		}
 		v.clip();
