@@ -35,4 +35,206 @@ public class JobTests {
 		Assert.Equal(Black, play.Pixel(100, 250)); // the message box
 		Assert.True(play.Count(Sky, 0, 0, 256, 224) > 40000);
 	}
+
+	[Fact]
+	public void Job03_MoveWalksJumpsAndCrawlsWhereWallsStopIt() {
+		using Play play = new Play();
+		play.Begin();
+		play.Sounds();
+		play.Walk(-20);
+		Assert.Equal(8, play.X, 0.5);               // the level's left wall
+		play.Walk(92);
+		Assert.Contains("sfx2", play.Sounds());
+		play.Jump(Right);
+		Assert.StartsWith("sfx4 ", play.Sounds());
+		Assert.Equal(1, play.Field<int>("woff"));   // the next screen
+		play.Walk(240);
+		Assert.True(play.X < 208);                   // the passage's wall
+		play.Walk(240, Down);
+		Assert.True(play.X > 232);
+		Assert.Contains("sfx3", play.Sounds());
+	}
+
+	[Fact]
+	public void Job04_ExamineReadsWhatIsThere() {
+		using Play play = new Play();
+		play.Begin();
+		play.Walk(44);
+		Assert.EndsWith("It Reads:|\"WARNING:|To step forward is to accept|that you may not return.\"", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(52);
+		Assert.EndsWith("There is nothing here", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(60);
+		Assert.EndsWith("You see yourself reflected", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(76);
+		Assert.EndsWith("A pile of bones,|they look... human", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(84);
+		Assert.EndsWith("A large stone door", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(100);
+		Assert.EndsWith("These look sharp...", play.Press(KeyCode.Z).TrimEnd('|'));
+	}
+
+	[Fact]
+	public void Job04_ExamineTheLockAndTheStatuesHand() {
+		using Play play = new Play(quickstart: true);
+		play.Begin();
+		play.Walk(236);
+		Assert.EndsWith("A hole in the stone, looks|like something is missing", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(212);
+		play.Jump(Left, 8);
+		play.Walk(196);
+		Assert.EndsWith("A statue, it has some very|old burn marks on it's hands", play.Press(KeyCode.Z).TrimEnd('|'));
+	}
+
+	[Fact]
+	public void Job05_CarryPicksUpAndPutsDownTheOrb() {
+		using Play play = new Play();
+		play.TakeOrb();
+		Assert.EndsWith("You pick up the orb", play.Messages.TrimEnd('|'));
+		Assert.NotEqual(-1, play.Field<int>("inv"));
+		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.Equal(-1, play.Field<int>("inv"));
+	}
+
+	[Fact]
+	public void Job06_BucketFillsLeaksAndEvaporates() {
+		using Play play = new Play();
+		play.Awaken();
+		play.Walk(420, Down);
+		// taking the bucket puts the orb down
+		Assert.EndsWith("You put down the orb|You pick up the bucket|it has a hole in the base", play.Press(KeyCode.Z, Down).TrimEnd('|'));
+		play.Walk(436);
+		Assert.EndsWith("You put down the bucket|It is too light when empty", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(412, Down);
+		Assert.EndsWith("The fire burns brightly", play.Press(KeyCode.Z, Down).TrimEnd('|'));
+		play.Walk(400, Down);
+		Assert.EndsWith("It's wet", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Walk(436, Down);
+		play.Press(KeyCode.Z);
+		play.Walk(400, Down);
+		play.Frames(15, Down);
+		play.Walk(436, Down);
+		Assert.EndsWith("You put down the bucket|sealing a hole in it's base", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Frames(300);
+		Assert.EndsWith("water starts to leak from it", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Frames(300);
+		Assert.EndsWith("It is too light when empty", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Press(KeyCode.Z);
+		play.Walk(400, Down);
+		play.Frames(15, Down);
+		play.Sounds();
+		play.Press(KeyCode.X, Down);
+		Assert.Contains("The water evaporates|", play.Messages);
+		// and the player, made of fire, dies in the water
+		Assert.Equal("sfx14 sfx0 ", play.Sounds());
+	}
+
+	[Fact]
+	public void Job07_DeathInFireRespawnsWithTheSavedState() {
+		using Play play = new Play();
+		play.Awaken();   // the sphere at the screen's edge saves, the orb held
+		play.Walk(420, Down);
+		play.Press(KeyCode.Z, Down);
+		play.Walk(400, Down);
+		play.Frames(15, Down);
+		play.Sounds();
+		play.Walk(430);
+		Assert.Contains("The water evaporates...|", play.Messages);
+		Assert.EndsWith("sfx0 ", play.Sounds());
+		play.Until(() => !play.Field<bool>("dead"));
+		Assert.Equal(48 * 8 + 4, play.X);
+		play.Frames(20);
+		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z).TrimEnd('|'));
+	}
+
+	[Fact]
+	public void Job07_SpikesKillAndTheSphereSavesOnce() {
+		using Play play = new Play();
+		play.Begin();
+		play.Sounds();
+		play.Walk(60);
+		Assert.Contains("sfx6", play.Sounds());
+		play.Walk(120);
+		Assert.EndsWith("sfx0 ", play.Sounds());
+		play.Frames(20);
+		Assert.True(play.Count(Sky, 0, 0, 256, 224) < 10000);   // the fade
+		play.Until(() => !play.Field<bool>("dead"));
+		Assert.Equal(7 * 8 + 4, play.X);
+		play.Walk(80);
+		Assert.DoesNotContain("sfx6", play.Sounds());
+	}
+
+	[Fact]
+	public void Job08_EyedolLooksGlaresAndKills() {
+		using Play play = new Play();
+		play.Begin();
+		play.Walk(92);
+		play.Jump(Right);
+		play.Walk(176);
+		play.Walk(240, Down);
+		play.Sounds();
+		play.Walk(345);
+		Assert.Matches("^(sfx2 )*sfx8 (sfx2 )*sfx7 (sfx2 )*sfx9 sfx0 $", play.Sounds());
+		Assert.Contains("The eyedol glares at you|Dont anger eyedols", play.Messages);
+	}
+
+	[Fact]
+	public void Job08_OrbCarriedOrOnTheScreenPacifies() {
+		using Play play = new Play();
+		play.TakeOrb();
+		play.Walk(176);
+		play.Walk(262, Down);
+		Assert.EndsWith("The orb pacifies eyedols", play.Messages.TrimEnd('|'));
+		play.Press(KeyCode.Z);   // left on the eyedol's screen
+		play.Sounds();
+		play.Walk(345);
+		Assert.DoesNotMatch("sfx[789]", play.Sounds());
+		Assert.False(play.Field<bool>("dead"));
+	}
+
+	[Fact]
+	public void Job09_ShelfOpensItsDoorAndKeystonesOpenTheTemples() {
+		using Play play = new Play();
+		play.Awaken();
+		play.Walk(420, Down);
+		play.Press(KeyCode.Z, Down);
+		play.Walk(400, Down);
+		play.Frames(15, Down);
+		play.Walk(436, Down);
+		play.Sounds();
+		play.Press(KeyCode.Z);
+		play.Frames(20);
+		Assert.Equal("sfx10 ", play.Sounds());
+		Assert.Equal(0, play.Cell(56, 7));
+		play.Press(KeyCode.Z);   // the weight taken off, the door closes again
+		play.Frames(20);
+		Assert.Equal("sfx11 ", play.Sounds());
+		Assert.Equal(97, play.Cell(56, 7));
+		play.Press(KeyCode.Z);
+		play.Frames(20);
+		play.Walk(468);
+		play.Press(KeyCode.Z);
+		play.Walk(490);
+		play.Walk(462);
+		int sandBefore = play.Count("29ADFF", 40, 0, 80, 180) + play.Count("83769C", 40, 0, 80, 180);
+		play.Sounds();
+		Assert.EndsWith("You put down the keystone|The keystone slots in", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Frames(20);
+		Assert.Equal("sfx10 ", play.Sounds());
+		Assert.Equal(0, play.Cell(55, 24));
+		Assert.Equal(0, play.Cell(55, 23));
+		Assert.Equal(0, sandBefore);
+		Assert.True(play.Count("29ADFF", 40, 0, 80, 180) + play.Count("83769C", 40, 0, 80, 180) > 0);
+		// over the east statue to the second keystone and the west lock
+		play.Walk(436);
+		play.Jump(Left, 12);
+		play.Walk(392);
+		play.Jump(Left);
+		play.Walk(308);
+		play.Press(KeyCode.Z);
+		play.Walk(236);
+		Assert.Equal(97, play.Cell(27, 24));
+		Assert.EndsWith("The keystone slots in", play.Press(KeyCode.Z).TrimEnd('|'));
+		play.Frames(20);
+		Assert.Equal(0, play.Cell(27, 24));
+	}
 }
