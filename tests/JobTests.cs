@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static Play;
@@ -236,5 +237,144 @@ public class JobTests {
 		Assert.EndsWith("The keystone slots in", play.Press(KeyCode.Z).TrimEnd('|'));
 		play.Frames(20);
 		Assert.Equal(0, play.Cell(27, 24));
+	}
+
+	[Fact]
+	public void Job10_ButtonFiveBeforeTheTabletIsAQuestion() {
+		using Play play = new Play();
+		play.Begin();
+		play.Sounds();
+		Assert.EndsWith("|?", play.Press(KeyCode.X).TrimEnd('|'));
+		Assert.Equal("", play.Sounds());
+	}
+
+	[Fact]
+	public void Job10_TabletAwakensSuperMode() {
+		using Play play = new Play();
+		play.TakeOrb();
+		play.Walk(176);
+		play.Walk(240, Down);
+		play.Walk(360);
+		Assert.Contains("You look up at the tablet", play.Messages);
+		play.Frames(450);
+		Assert.Contains("The writing almost seems...", play.Messages);
+		play.Until(() => play.Messages.Contains("Awakened"));
+		Assert.Contains("You feel different|Awakened", play.Messages);
+		play.Sounds();
+		play.Press(KeyCode.X);
+		Assert.Equal("sfx14 ", play.Sounds());
+	}
+
+	[Fact]
+	public void Job11_SuperModeBurnsAndLightsAStatue() {
+		using Play play = new Play(quickstart: true);
+		play.Begin();
+		play.Sounds();
+		play.Press(KeyCode.X);
+		play.Press(KeyCode.X);
+		Assert.Equal("sfx14 sfx13 ", play.Sounds());
+		int fire = play.Count(Orange, 0, 0, 256, 224) + play.Count(Yellow, 0, 0, 256, 224);
+		play.Press(KeyCode.X);
+		Assert.True(play.Count(Orange, 0, 0, 256, 224) + play.Count(Yellow, 0, 0, 256, 224) > fire);
+		play.Walk(212);
+		play.Jump(Left, 8);
+		play.Walk(196);
+		Assert.EndsWith("You light the statue fire", play.Messages.TrimEnd('|'));
+		play.Frames(5);
+		Assert.Equal(19, play.Cell(24, 21));   // the player stands in the temple's fire, unharmed
+		Assert.False(play.Field<bool>("dead"));
+	}
+
+	[Fact]
+	public void Job12_BothStatuesLitOpenTheGateToTheEnd() {
+		using Play play = new Play(quickstart: true);
+		play.Scene.GetComponent<Font>().fontTex = Solid(256, 60, 255, 255, 255);
+		play.LightWestStatue();
+		play.Walk(140);
+		play.Walk(56);
+		Assert.EndsWith("The door begins to open", play.Messages.TrimEnd('|'));
+		play.Until(() => play.Field<bool>("gameover"));
+		play.Frames(60);
+		Assert.True(play.Count(White, 0, 0, 256, 256) > 50000);
+		Assert.True(play.Count(Black, 70, 108, 200, 120) > 0);   // "Fear not child
+		Assert.True(play.Count(Grey, 98, 200, 160, 212) > 0);    // The End
+	}
+
+	[Fact]
+	public void Job13_TabSwapsTheSheetAndWipesTheTabletsCells() {
+		using Play play = new Play();
+		play.Game.spritesheetSource_old = Solid(256, 256, 0xFF, 0x00, 0x4D);
+		play.Press(KeyCode.Tab);
+		Assert.Equal("FF004D", play.Pixel(8, 100));       // the left wall of the title's screen
+		Assert.NotEqual("FF004D", play.Pixel(40, 40));    // a fire cell, wiped
+		play.Press(KeyCode.Tab);
+		Assert.NotEqual("FF004D", play.Pixel(8, 100));
+	}
+
+	[Fact]
+	public void Job14_EscapeQuits() {
+		using Play play = new Play();
+		bool quit = false;
+		Action quitting = () => quit = true;
+		Application.quitting += quitting;
+		play.Press(KeyCode.Escape);
+		Application.quitting -= quitting;
+		Assert.True(quit);
+	}
+
+	[Fact]
+	public void Job15_QuickstartStartsAtTheOpenTemples() {
+		using Play play = new Play(quickstart: true);
+		play.Begin();
+		Assert.Equal(360, play.X);
+		play.Sounds();
+		play.Press(KeyCode.X);
+		Assert.Equal("sfx14 ", play.Sounds());
+		play.Walk(388);
+		Assert.Equal(19, play.Cell(49, 21));   // the east statue burns
+		play.Walk(236);
+		play.Frames(20);
+		Assert.Equal(0, play.Cell(27, 24));    // the west temple's door is open
+	}
+
+	[Fact]
+	public void Job16_MessagesScrollInTheBox() {
+		using Play play = new Play();
+		play.Scene.GetComponent<Font>().fontTex = Solid(256, 60, 255, 255, 255);
+		play.Begin();
+		play.Frames(60);
+		Assert.True(play.Count(White, 32, 240, 256, 252) > 0);   // the newest line, brightest
+		Assert.True(play.Count(Grey, 32, 226, 256, 238) > 0);
+		Assert.Equal(0, play.Count(White, 0, 0, 32, 256) + play.Count(Grey, 32, 0, 256, 224));
+		play.Walk(44);
+		play.Press(KeyCode.Z);
+		play.Frames(40);
+		int top() { for (int y = 224; y < 256; y++) if (play.Count(White, 32, y, 256, y + 1) > 0) return y; return 256; }
+		int[] tops = new int[30];
+		for (int i = 0; i < tops.Length; i++) {
+			play.Frames(1);
+			tops[i] = top();
+		}
+		Assert.Contains(tops.Skip(1).Zip(tops), step => step.First < step.Second);   // a line moves up
+		Assert.Contains(tops.Skip(1).Zip(tops), step => step.First > step.Second);   // the next comes in below
+	}
+
+	[Fact]
+	public void Job17_FontBuildsTheGlyphTableAndPrintDrawsThroughIt() {
+		using Play play = new Play();
+		Font font = play.Scene.GetComponent<Font>();
+		font.fontTex = Solid(256, 60, 255, 255, 255);
+		font.Init();
+		FontGlyph glyph = font.GetGlyph("0");
+		Assert.Equal((9, 2), (glyph.x, glyph.y));
+		Assert.Equal((3, 4), (font.GetGlyph("기").x, font.GetGlyph("기").y));
+		Assert.Equal(-1, font.GetGlyph("AB").x);
+		Assert.Equal(-1, font.GetGlyph("\n").x);
+		VideoChip v = play.Scene.GetComponent<VideoChip>();
+		v.print("A\nB", 10, 20, 8);
+		play.Scene.SendMessage("LateUpdate");
+		Assert.Equal(8 * 12, play.Count("FF004D", 10, 20, 18, 32));
+		Assert.Equal(0, play.Count("FF004D", 18, 20, 26, 32));   // the empty glyph moves the pen
+		Assert.Equal(8 * 12, play.Count("FF004D", 26, 20, 34, 32));
 	}
 }
