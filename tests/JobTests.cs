@@ -61,17 +61,17 @@ public class JobTests {
 		using Play play = new Play();
 		play.Begin();
 		play.Walk(44);
-		Assert.EndsWith("It Reads:|\"WARNING:|To step forward is to accept|that you may not return.\"", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("It Reads:|\"WARNING:|To step forward is to accept|that you may not return.\"", play.Press(KeyCode.Z));
 		play.Walk(52);
-		Assert.EndsWith("There is nothing here", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("There is nothing here", play.Press(KeyCode.Z));
 		play.Walk(60);
-		Assert.EndsWith("You see yourself reflected", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You see yourself reflected", play.Press(KeyCode.Z));
 		play.Walk(76);
-		Assert.EndsWith("A pile of bones,|they look... human", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("A pile of bones,|they look... human", play.Press(KeyCode.Z));
 		play.Walk(84);
-		Assert.EndsWith("A large stone door", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("A large stone door", play.Press(KeyCode.Z));
 		play.Walk(100);
-		Assert.EndsWith("These look sharp...", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("These look sharp...", play.Press(KeyCode.Z));
 	}
 
 	[Fact]
@@ -79,20 +79,18 @@ public class JobTests {
 		using Play play = new Play(quickstart: true);
 		play.Begin();
 		play.Walk(236);
-		Assert.EndsWith("A hole in the stone, looks|like something is missing", play.Press(KeyCode.Z).TrimEnd('|'));
-		play.Walk(212);
-		play.Jump(Left, 8);
-		play.Walk(196);
-		Assert.EndsWith("A statue, it has some very|old burn marks on it's hands", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("A hole in the stone, looks|like something is missing", play.Press(KeyCode.Z));
+		play.ClimbWestStatue();
+		Assert.EndsWith("A statue, it has some very|old burn marks on it's hands", play.Press(KeyCode.Z));
 	}
 
 	[Fact]
 	public void Job05_CarryPicksUpAndPutsDownTheOrb() {
 		using Play play = new Play();
 		play.TakeOrb();
-		Assert.EndsWith("You pick up the orb", play.Messages.TrimEnd('|'));
+		Assert.EndsWith("You pick up the orb", play.Messages);
 		Assert.NotEqual(-1, play.Field<int>("inv"));
-		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z));
 		Assert.Equal(-1, play.Field<int>("inv"));
 	}
 
@@ -102,23 +100,23 @@ public class JobTests {
 		play.Awaken();
 		play.Walk(420, Down);
 		// taking the bucket puts the orb down
-		Assert.EndsWith("You put down the orb|You pick up the bucket|it has a hole in the base", play.Press(KeyCode.Z, Down).TrimEnd('|'));
+		Assert.EndsWith("You put down the orb|You pick up the bucket|it has a hole in the base", play.Press(KeyCode.Z, Down));
 		play.Walk(436);
-		Assert.EndsWith("You put down the bucket|It is too light when empty", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You put down the bucket|It is too light when empty", play.Press(KeyCode.Z));
 		play.Walk(412, Down);
-		Assert.EndsWith("The fire burns brightly", play.Press(KeyCode.Z, Down).TrimEnd('|'));
+		Assert.EndsWith("The fire burns brightly", play.Press(KeyCode.Z, Down));
 		play.Walk(400, Down);
-		Assert.EndsWith("It's wet", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("It's wet", play.Press(KeyCode.Z));
 		play.Walk(436, Down);
 		play.Press(KeyCode.Z);
 		play.Walk(400, Down);
 		play.Frames(15, Down);
 		play.Walk(436, Down);
-		Assert.EndsWith("You put down the bucket|sealing a hole in it's base", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You put down the bucket|sealing a hole in it's base", play.Press(KeyCode.Z));
 		play.Frames(300);
-		Assert.EndsWith("water starts to leak from it", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("water starts to leak from it", play.Press(KeyCode.Z));
 		play.Frames(300);
-		Assert.EndsWith("It is too light when empty", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("It is too light when empty", play.Press(KeyCode.Z));
 		play.Press(KeyCode.Z);
 		play.Walk(400, Down);
 		play.Frames(15, Down);
@@ -144,7 +142,7 @@ public class JobTests {
 		play.Until(() => !play.Field<bool>("dead"));
 		Assert.Equal(48 * 8 + 4, play.X);
 		play.Frames(20);
-		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You put down the orb", play.Press(KeyCode.Z));
 	}
 
 	[Fact]
@@ -184,7 +182,7 @@ public class JobTests {
 		play.TakeOrb();
 		play.Walk(176);
 		play.Walk(262, Down);
-		Assert.EndsWith("The orb pacifies eyedols", play.Messages.TrimEnd('|'));
+		Assert.EndsWith("The orb pacifies eyedols", play.Messages);
 		play.Press(KeyCode.Z);   // left on the eyedol's screen
 		play.Sounds();
 		play.Walk(345);
@@ -218,7 +216,7 @@ public class JobTests {
 		play.Walk(462);
 		int sandBefore = play.Count("29ADFF", 40, 0, 80, 180) + play.Count("83769C", 40, 0, 80, 180);
 		play.Sounds();
-		Assert.EndsWith("You put down the keystone|The keystone slots in", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("You put down the keystone|The keystone slots in", play.Press(KeyCode.Z));
 		play.Frames(20);
 		Assert.Equal("sfx10 ", play.Sounds());
 		Assert.Equal(0, play.Cell(55, 24));
@@ -234,7 +232,7 @@ public class JobTests {
 		play.Press(KeyCode.Z);
 		play.Walk(236);
 		Assert.Equal(97, play.Cell(27, 24));
-		Assert.EndsWith("The keystone slots in", play.Press(KeyCode.Z).TrimEnd('|'));
+		Assert.EndsWith("The keystone slots in", play.Press(KeyCode.Z));
 		play.Frames(20);
 		Assert.Equal(0, play.Cell(27, 24));
 	}
@@ -244,7 +242,7 @@ public class JobTests {
 		using Play play = new Play();
 		play.Begin();
 		play.Sounds();
-		Assert.EndsWith("|?", play.Press(KeyCode.X).TrimEnd('|'));
+		Assert.EndsWith("|?", play.Press(KeyCode.X));
 		Assert.Equal("", play.Sounds());
 	}
 
@@ -276,10 +274,8 @@ public class JobTests {
 		int fire = play.Count(Orange, 0, 0, 256, 224) + play.Count(Yellow, 0, 0, 256, 224);
 		play.Press(KeyCode.X);
 		Assert.True(play.Count(Orange, 0, 0, 256, 224) + play.Count(Yellow, 0, 0, 256, 224) > fire);
-		play.Walk(212);
-		play.Jump(Left, 8);
-		play.Walk(196);
-		Assert.EndsWith("You light the statue fire", play.Messages.TrimEnd('|'));
+		play.ClimbWestStatue();
+		Assert.EndsWith("You light the statue fire", play.Messages);
 		play.Frames(5);
 		Assert.Equal(19, play.Cell(24, 21));   // the player stands in the temple's fire, unharmed
 		Assert.False(play.Field<bool>("dead"));
@@ -289,10 +285,12 @@ public class JobTests {
 	public void Job12_BothStatuesLitOpenTheGateToTheEnd() {
 		using Play play = new Play(quickstart: true);
 		play.Scene.GetComponent<Font>().fontTex = Solid(256, 60, 255, 255, 255);
-		play.LightWestStatue();
+		play.Begin();
+		play.Press(KeyCode.X);
+		play.ClimbWestStatue();
 		play.Walk(140);
 		play.Walk(56);
-		Assert.EndsWith("The door begins to open", play.Messages.TrimEnd('|'));
+		Assert.EndsWith("The door begins to open", play.Messages);
 		play.Until(() => play.Field<bool>("gameover"));
 		play.Frames(60);
 		Assert.True(play.Count(White, 0, 0, 256, 256) > 50000);
