@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using static Play;
 
 /// <summary>The rules of the parts the jobs rest on: the drawing chip, the level and the particles.</summary>
 public class PartTests {
