@@ -131,10 +131,7 @@ public class JobTests {
 	public void Job07_DeathInFireRespawnsWithTheSavedState() {
 		using Play play = new Play();
 		play.Awaken();   // the sphere at the screen's edge saves, the orb held
-		play.Walk(420, Down);
-		play.Press(KeyCode.Z, Down);
-		play.Walk(400, Down);
-		play.Frames(15, Down);
+		play.FillBucket();
 		play.Sounds();
 		play.Walk(430);
 		Assert.Contains("The water evaporates...|", play.Messages);
@@ -194,10 +191,7 @@ public class JobTests {
 	public void Job09_ShelfOpensItsDoorAndKeystonesOpenTheTemples() {
 		using Play play = new Play();
 		play.Awaken();
-		play.Walk(420, Down);
-		play.Press(KeyCode.Z, Down);
-		play.Walk(400, Down);
-		play.Frames(15, Down);
+		play.FillBucket();
 		play.Walk(436, Down);
 		play.Sounds();
 		play.Press(KeyCode.Z);
@@ -249,10 +243,7 @@ public class JobTests {
 	[Fact]
 	public void Job10_TabletAwakensSuperMode() {
 		using Play play = new Play();
-		play.TakeOrb();
-		play.Walk(176);
-		play.Walk(240, Down);
-		play.Walk(360);
+		play.ToTablet();
 		Assert.Contains("You look up at the tablet", play.Messages);
 		play.Frames(450);
 		Assert.Contains("The writing almost seems...", play.Messages);
