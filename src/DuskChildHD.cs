@@ -1178,7 +1178,7 @@ public class DuskChildHD : MonoBehaviour {
 					if(super){	// ignite statue fire
 						rx = x;
 						if(a==0)	rx+=24;
-						if(pbox(px, py, rx, y-32, 8, 8) && b == 0){	// lumos
+						if(pbox(px, py, rx, y-32, 8, 8) && b == 0 && !me.unlightable){	// lumos
 							l = true;
 							addtext("You light the statue fire");
 						}

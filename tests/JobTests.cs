@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -270,6 +271,19 @@ public class JobTests {
 		play.Frames(5);
 		Assert.Equal(19, play.Cell(24, 21));   // the player stands in the temple's fire, unharmed
 		Assert.False(play.Field<bool>("dead"));
+
+		string assets = Directory.CreateTempSubdirectory().FullName;
+		foreach (string file in Directory.GetFiles(Assets)) File.Copy(file, Path.Combine(assets, Path.GetFileName(file)));
+		string[] rows = File.ReadAllLines(Path.Combine(Assets, "map.txt"));
+		rows[22] = rows[22].Remove(48, 2).Insert(48, "5f");   // the west statue, unlightable
+		File.WriteAllLines(Path.Combine(assets, "map.txt"), rows);
+		using Play dark = new Play(quickstart: true, assets);
+		dark.Begin();
+		dark.Press(KeyCode.X);
+		dark.ClimbWestStatue();
+		dark.Frames(5);
+		Assert.Equal(0, dark.Cell(24, 21));
+		Assert.DoesNotContain("You light the statue fire", dark.Messages);
 	}
 
 	[Fact]
