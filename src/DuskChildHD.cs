@@ -63,7 +63,7 @@ public class DuskChildHD : MonoBehaviour {
 	public AudioClip[] audiofx;
 	public AudioSource audio;
 	void sfx(int sound){	// play sfx
-		audio.PlayOneShot (audiofx[(int)sound]);
+		audio.PlayOneShot (audiofx[sound]);
 	}
 
 // INPUT
@@ -599,18 +599,18 @@ public class DuskChildHD : MonoBehaviour {
 							}
 							if(anitime == 0)	rx += Random.Range(0, 2);	// random offset
 							for(n = 1; n <= 3; n++){
-								addpart(1, px+Random.value*32, dx+32-Mathf.Min((float)a.a*0.1f, 32), -1, 0, 3-cpu);
+								addpart(1, px+Random.value*32, dx+32-Mathf.Min(a.a*0.1f, 32), -1, 0, 3-cpu);
 							}
 							// a rises by tdelta per frame and the door moves a*0.1, so the game
 							// ends after about 380 frames at 30 fps, once the door has slid 38
 							// pixels.
-							if((float)a.a*0.1f >= 38){	// open enough
+							if(a.a*0.1f >= 38){	// open enough
 								gameover = true;
 								fadeout = 16;
 								fadecheck = 0;	// gameover black screen
 							}
 						}
-						dx-=(float)a.a*0.1f;	// 0.1 times default speed
+						dx-=a.a*0.1f;	// 0.1 times default speed
 						float rpx = px*2+rx;
 						float rdx = dx*2;
 						rpx--;	// magic number to fix seam fault
@@ -725,9 +725,8 @@ public class DuskChildHD : MonoBehaviour {
 											pc.y+=(pc.fy-pc.y)*pc.b;
 										} else {
 											pc.fy+=0.002f*a.a*tdelta;
-											float rel = pc.fy;
-											pc.x = x + sin(rel)*pc.fx;
-											pc.y = y + cos(rel)*pc.fx;
+											pc.x = x + sin(pc.fy)*pc.fx;
+											pc.y = y + cos(pc.fy)*pc.fx;
 										}
 									}
 									 else {
@@ -1306,7 +1305,7 @@ public class DuskChildHD : MonoBehaviour {
 				fx = 0; fy = 0;
 			}
 		}
-		int lpx = flr8((px))*8;
+		int lpx = flr8(px)*8;
 		int lpy = flr8(py)*8;
 		// A sphere is checked at the feet and at 8 pixels up, so touching it with the head also
 		// counts.
