@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules of the parts the jobs rest on: the drawing chip, the level and the particles.</summary>
+/// <summary>The rules of the parts the game rests on: the drawing chip, the level and the particles.</summary>
 public class PartTests {
 	const string Red = "FF004D", Blue = "29ADFF", Green = "00E436", Background = "008751";
 

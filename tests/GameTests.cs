@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-/// <summary>One test a job of ../shared/JOBS.md, and the branches the jobs rest on.</summary>
-public class JobTests {
+/// <summary>What the player does and meets in the game, and the branches it rests on.</summary>
+public class GameTests {
 	const string Sky = "1D2B53", Black = "000000", Grey = "C2C3C7", White = "FFF1E8", Orange = "FFA300", Yellow = "FFEC27";
 
 	[Fact]
-	public void Job01_StartTurnsMarkersIntoActorsAndShowsTheTitle() {
+	public void StartTurnsMarkersIntoActorsAndShowsTheTitle() {
 		using Play play = new Play();
 		Assert.Equal(19, play.Cell(2, 16));   // fire on the title's screen
 		Assert.Equal(56, play.Cell(45, 0));   // tablet
@@ -22,7 +22,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job02_ButtonFourBeginsAfterTheFade() {
+	public void ButtonFourBeginsAfterTheFade() {
 		using Play play = new Play();
 		play.Frames(5);
 		play.Press(KeyCode.Z);
@@ -39,7 +39,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job03_MoveWalksJumpsAndCrawlsWhereWallsStopIt() {
+	public void MoveWalksJumpsAndCrawlsWhereWallsStopIt() {
 		using Play play = new Play();
 		play.Begin();
 		play.Sounds();
@@ -58,7 +58,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job04_ExamineReadsWhatIsThere() {
+	public void ExamineReadsWhatIsThere() {
 		using Play play = new Play();
 		play.Begin();
 		play.Walk(44);
@@ -76,7 +76,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job04_ExamineTheLockAndTheStatuesHand() {
+	public void ExamineTheLockAndTheStatuesHand() {
 		using Play play = new Play(quickstart: true);
 		play.Begin();
 		play.Walk(236);
@@ -86,7 +86,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job05_CarryPicksUpAndPutsDownTheOrb() {
+	public void CarryPicksUpAndPutsDownTheOrb() {
 		using Play play = new Play();
 		play.TakeOrb();
 		Assert.EndsWith("You pick up the orb", play.Messages);
@@ -96,7 +96,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job06_BucketFillsLeaksAndEvaporates() {
+	public void BucketFillsLeaksAndEvaporates() {
 		using Play play = new Play();
 		play.Awaken();
 		play.Walk(420, Down);
@@ -129,7 +129,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job07_DeathInFireRespawnsWithTheSavedState() {
+	public void DeathInFireRespawnsWithTheSavedState() {
 		using Play play = new Play();
 		play.Awaken();   // the sphere at the screen's edge saves, the orb held
 		play.FillBucket();
@@ -144,7 +144,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job07_SpikesKillAndTheSphereSavesOnce() {
+	public void SpikesKillAndTheSphereSavesOnce() {
 		using Play play = new Play();
 		play.Begin();
 		play.Sounds();
@@ -161,7 +161,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job08_EyedolLooksGlaresAndKills() {
+	public void EyedolLooksGlaresAndKills() {
 		using Play play = new Play();
 		play.Begin();
 		play.Walk(92);
@@ -175,7 +175,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job08_OrbCarriedOrOnTheScreenPacifies() {
+	public void OrbCarriedOrOnTheScreenPacifies() {
 		using Play play = new Play();
 		play.TakeOrb();
 		play.Walk(176);
@@ -189,7 +189,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job09_ShelfOpensItsDoorAndKeystonesOpenTheTemples() {
+	public void ShelfOpensItsDoorAndKeystonesOpenTheTemples() {
 		using Play play = new Play();
 		play.Awaken();
 		play.FillBucket();
@@ -233,7 +233,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job10_ButtonFiveBeforeTheTabletIsAQuestion() {
+	public void ButtonFiveBeforeTheTabletIsAQuestion() {
 		using Play play = new Play();
 		play.Begin();
 		play.Sounds();
@@ -242,7 +242,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job10_TabletAwakensSuperMode() {
+	public void TabletAwakensSuperMode() {
 		using Play play = new Play();
 		play.ToTablet();
 		Assert.Contains("You look up at the tablet", play.Messages);
@@ -256,7 +256,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job11_SuperModeBurnsAndLightsAStatue() {
+	public void SuperModeBurnsAndLightsAStatue() {
 		using Play play = new Play(quickstart: true);
 		play.Begin();
 		play.Sounds();
@@ -287,7 +287,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job12_BothStatuesLitOpenTheGateToTheEnd() {
+	public void BothStatuesLitOpenTheGateToTheEnd() {
 		using Play play = new Play(quickstart: true);
 		play.Scene.GetComponent<Font>().fontTex = Solid(256, 60, 255, 255, 255);
 		play.Begin();
@@ -304,7 +304,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job13_TabSwapsTheSheetAndWipesTheTabletsCells() {
+	public void TabSwapsTheSheetAndWipesTheTabletsCells() {
 		using Play play = new Play();
 		play.Game.spritesheetSource_old = Solid(256, 256, 0xFF, 0x00, 0x4D);
 		play.Press(KeyCode.Tab);
@@ -315,7 +315,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job14_EscapeQuits() {
+	public void EscapeQuits() {
 		using Play play = new Play();
 		bool quit = false;
 		Action quitting = () => quit = true;
@@ -326,7 +326,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job15_QuickstartStartsAtTheOpenTemples() {
+	public void QuickstartStartsAtTheOpenTemples() {
 		using Play play = new Play(quickstart: true);
 		play.Begin();
 		Assert.Equal(360, play.X);
@@ -341,7 +341,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job16_MessagesScrollInTheBox() {
+	public void MessagesScrollInTheBox() {
 		using Play play = new Play();
 		play.Scene.GetComponent<Font>().fontTex = Solid(256, 60, 255, 255, 255);
 		play.Begin();
@@ -363,7 +363,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void Job17_FontBuildsTheGlyphTableAndPrintDrawsThroughIt() {
+	public void FontBuildsTheGlyphTableAndPrintDrawsThroughIt() {
 		using Play play = new Play();
 		Font font = play.Scene.GetComponent<Font>();
 		font.fontTex = Solid(256, 60, 255, 255, 255);
